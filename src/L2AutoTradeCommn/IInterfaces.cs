@@ -20,8 +20,6 @@ namespace L2AutoTradeCommn
         SendingMsg
     }
 
-    public delegate TRet MapFunc<TArg, TRet>( TArg arg );
-    public delegate TRet MapFunc2<TArg1, TArg2, TRet>( TArg1 arg1, TArg2 arg2 );
 
     public enum LogLevel
     {

@@ -9,15 +9,6 @@ using System.Xml.Schema;
 namespace L2AutoTradeCommn
 {
     /// <summary>
-    /// Implemented by message types that can be written back to the sheet as a formula-style
-    /// string.
-    /// </summary>
-    public interface IPortableRepresentable
-    {
-        string ToFormula();
-    }
-
-    /// <summary>
     /// Base of the messages passed between cells and the server. Each instance gets a fresh Guid
     /// when built, and the public setters let a receiver replace it.
     /// </summary>
