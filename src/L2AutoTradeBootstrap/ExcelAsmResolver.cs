@@ -173,9 +173,7 @@ namespace L2AutoTradeBootstrap
                             asmVer = L2AutoTradeCommn.Resource.Office2007extensibilityVer;                            
                             break;
                         case ExcelVer.v2010:
-                            // Excel 2010 is mapped to the 2007 extensibility version here, unlike
-                            // the other three assemblies, which each have a 2010 value.
-                            asmVer = L2AutoTradeCommn.Resource.Office2007extensibilityVer;
+                            asmVer = L2AutoTradeCommn.Resource.Office2010extensibilityVer;
                             break;
                         default:
                             throw new NotSupportedException(string.Format("Excel version {0} not supported", ExcelVersion));                            
@@ -260,9 +258,7 @@ namespace L2AutoTradeBootstrap
                     if (match.Success)
                     {
                         string aN = match.Groups["name"].Value;
-                        // ChangeExtension replaces whatever follows the last dot, so "Foo.Bar"
-                        // becomes "Foo.dll" and not "Foo.Bar.dll".
-                        string fN = Path.Combine(d, Path.ChangeExtension(aN, "dll"));                                                
+                        string fN = Path.Combine(d, aN + ".dll");
 
                         return Assembly.LoadFrom(fN);
                     }
