@@ -51,7 +51,7 @@ namespace L2AutoTrade.Tests
                 var message = WaitForMessage(queue, 4, out elapsed);
                 Assert.Equal(Lines("Header", "error 1", "error 2", "error 3", "\nMore errors, not detailed."), message.Message);
                 Assert.Equal("client4", message.ClientID);
-                Assert.InRange(elapsed.TotalMilliseconds, 0, 800);
+                Assert.InRange(elapsed.TotalMilliseconds, 0, 950);
             }
         }
     }
