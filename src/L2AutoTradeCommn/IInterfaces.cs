@@ -20,7 +20,6 @@ namespace L2AutoTradeCommn
         SendingMsg
     }
 
-
     public enum LogLevel
     {
         /// <summary>
