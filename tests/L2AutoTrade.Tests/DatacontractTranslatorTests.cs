@@ -10,7 +10,7 @@ namespace L2AutoTrade.Tests
 {
     public class DatacontractTranslatorTests
     {
-        private static T RoundTrip<T>(T value) where T : IPortableRepresentable
+        private static void RoundTrip<T>(T value) where T : IPortableRepresentable
         {
             var back = DatacontractTranslator.FromPortableMessage(DatacontractTranslator.GetPortableMessage(value));
             Assert.IsType<T>(back);
@@ -18,7 +18,6 @@ namespace L2AutoTrade.Tests
             {
                 Assert.Equal(prop.GetValue(value, null), prop.GetValue(back, null));
             }
-            return (T)back;
         }
 
         [Fact]
