@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Threading;
 using CALRIRIX.GeneralFunctionLibrary;
 using Xunit;
@@ -14,6 +15,14 @@ namespace L2AutoTrade.Tests
             public readonly BlockingCollection<int> Items = new BlockingCollection<int>();
             public readonly BlockingCollection<int> Threads = new BlockingCollection<int>();
             public Func<int, bool> Handler = item => true;
+
+            public RecordingQueue() : this(0)
+            {
+            }
+
+            public RecordingQueue(int batchDelay) : base(batchDelay)
+            {
+            }
 
             protected override bool ProcessItem(int item)
             {
@@ -72,6 +81,41 @@ namespace L2AutoTrade.Tests
 
             Assert.True(SpinWait.SpinUntil(() => queue.Count == 0, 5000));
             AssertNothingMore(queue);
+            queue.Dispose();
+        }
+
+        [Fact]
+        public void EveryItemOfABatchGoesThroughProcessItem()
+        {
+            var gate = new ManualResetEvent(false);
+            var queue = new RecordingQueue(1000);
+            queue.Handler = item => item != 1 || gate.WaitOne(5000);
+            queue.Enqueue(1);
+            Assert.Equal(new[] { 1 }, Take(queue.Items, 1));
+            queue.Enqueue(2);
+            queue.Enqueue(3);
+            queue.Enqueue(4);
+            gate.Set();
+
+            Assert.Equal(new[] { 2, 3, 4 }, Take(queue.Items, 3));
+            queue.Dispose();
+        }
+
+        [Fact]
+        public void ItemEnqueuedAsTheWorkerFindsTheQueueEmptyIsProcessed()
+        {
+            int processed = -1;
+            var queue = new RecordingQueue();
+            queue.Handler = item => { Volatile.Write(ref processed, item); return true; };
+            for (int i = 0; i < 100000; i++)
+            {
+                queue.Enqueue(i);
+                var watch = Stopwatch.StartNew();
+                while (Volatile.Read(ref processed) != i)
+                {
+                    Assert.True(watch.ElapsedMilliseconds < 5000, "item " + i + " was left in the queue");
+                }
+            }
             queue.Dispose();
         }
     }

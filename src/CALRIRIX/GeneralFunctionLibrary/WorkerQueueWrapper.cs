@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using log4net;
 
@@ -130,6 +131,8 @@ namespace CALRIRIX.GeneralFunctionLibrary
 
         private void Worker()
         {
+            // Set once an exit has put the state back to READY under the queue lock.
+            bool readyAgain = false;
             try
             {
                 TimeSpan maxWaitingTime = TimeSpan.FromMilliseconds(_batchDelay);
@@ -154,8 +157,11 @@ namespace CALRIRIX.GeneralFunctionLibrary
                             {
                                 if (items.Count == 0)
                                 {
-                                    // The queue is empty, so exit; finally resets the state to
-                                    // READY and the next Enqueue starts a new worker.
+                                    // The queue is empty, so exit. The state goes back to READY
+                                    // under the queue lock, so the next Enqueue, even one that
+                                    // comes before this worker has returned, starts a new worker.
+                                    Interlocked.CompareExchange(ref _mWorkState, WORK_READY, WORK_PROCESSING);
+                                    readyAgain = true;
                                     return;
                                 }
                                 break;
@@ -166,10 +172,10 @@ namespace CALRIRIX.GeneralFunctionLibrary
                     bool success = false;
                     try
                     {
-                        // items is never empty here. ProcessItems runs only if ProcessItem
-                        // returned true, and a false from either call or any exception counts as
-                        // failure.
-                        success = ProcessItem(items[0]) && ProcessItems(items);
+                        // items is never empty here. Each item goes through ProcessItem in order,
+                        // and ProcessItems runs only if ProcessItem returned true for all of them.
+                        // A false from either call or any exception counts as failure.
+                        success = items.All(ProcessItem) && ProcessItems(items);
                     }
                     catch (Exception)
                     {
@@ -184,6 +190,8 @@ namespace CALRIRIX.GeneralFunctionLibrary
                         {
                             // _queue.Clear() = displose with lost message
                             _queue.Clear();
+                            Interlocked.CompareExchange(ref _mWorkState, WORK_READY, WORK_PROCESSING);
+                            readyAgain = true;
                         }
                     }
                     return;
@@ -191,8 +199,12 @@ namespace CALRIRIX.GeneralFunctionLibrary
             }
             finally
             {
-                // Conditional, so that a STOP set by Dispose is not overwritten with READY.
-                Interlocked.CompareExchange(ref _mWorkState, WORK_READY, WORK_PROCESSING);
+                // Conditional, so that a STOP set by Dispose, or the PROCESSING of a worker that
+                // an Enqueue has started since, is not overwritten with READY.
+                if (!readyAgain)
+                {
+                    Interlocked.CompareExchange(ref _mWorkState, WORK_READY, WORK_PROCESSING);
+                }
             }
         }
 
