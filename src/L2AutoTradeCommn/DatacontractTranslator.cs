@@ -29,6 +29,10 @@ namespace L2AutoTradeCommn
         {
             String assemblyName = Assembly.GetExecutingAssembly().FullName;
             var typeName = (String)dict["__type"];
+            if (!typeof(IPortableRepresentable).IsAssignableFrom(Assembly.GetExecutingAssembly().GetType(typeName, true)))
+            {
+                throw new SerializationException("Type not allowed: " + typeName);
+            }
             var obj = Activator.CreateInstance(assemblyName, typeName).Unwrap();
             foreach (var prop in obj.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -62,10 +66,18 @@ namespace L2AutoTradeCommn
         }
 
         /// <summary>
-        /// Only lets types of the core library and of this assembly be deserialized
+        /// Only lets the types that a message's dictionary is made of be deserialized: the
+        /// dictionary itself, its parts, and the Guid of the ID. Strings and numbers are written
+        /// as primitives and never reach the binder.
         /// </summary>
         private sealed class LocalTypesBinder : SerializationBinder
         {
+            private static readonly Type[] AllowedTypes =
+            {
+                typeof(Dictionary<String, Object>), typeof(KeyValuePair<String, Object>),
+                EqualityComparer<String>.Default.GetType(), typeof(Guid)
+            };
+
             public override Type BindToType(String assemblyName, String typeName)
             {
                 var name = new AssemblyName(assemblyName).Name;
@@ -74,7 +86,14 @@ namespace L2AutoTradeCommn
                 {
                     throw new SerializationException("Type not allowed: " + typeName);
                 }
-                return Type.GetType(typeName + ", " + assemblyName, true);
+                foreach (var allowed in AllowedTypes)
+                {
+                    if (allowed.FullName == typeName && allowed.Assembly.GetName().Name == name)
+                    {
+                        return allowed;
+                    }
+                }
+                throw new SerializationException("Type not allowed: " + typeName);
             }
         }
     }

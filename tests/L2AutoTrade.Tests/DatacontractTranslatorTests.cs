@@ -34,19 +34,24 @@ namespace L2AutoTrade.Tests
             RoundTrip(order);
         }
 
-        [Fact]
-        public void ForeignTypeInPayloadIsRefused()
+        private static byte[] Payload(String type, Object text)
         {
             var dict = new Dictionary<String, Object>();
-            dict["__type"] = typeof(GeneralMsg).FullName;
-            dict["Text"] = new Uri("http://localhost/");
-            byte[] buffer;
+            dict["__type"] = type;
+            dict["Text"] = text;
             using (var stream = new MemoryStream())
             {
                 new BinaryFormatter().Serialize(stream, dict);
-                buffer = stream.ToArray();
+                return stream.ToArray();
             }
-            Assert.Throws<SerializationException>(() => DatacontractTranslator.FromPortableMessage(buffer));
+        }
+
+        [Fact]
+        public void ForeignTypeInPayloadIsRefused()
+        {
+            Assert.Throws<SerializationException>(() => DatacontractTranslator.FromPortableMessage(Payload(typeof(GeneralMsg).FullName, new Uri("http://localhost/"))));
+            Assert.Throws<SerializationException>(() => DatacontractTranslator.FromPortableMessage(Payload(typeof(GeneralMsg).FullName, new Version(1, 2))));
+            Assert.Throws<SerializationException>(() => DatacontractTranslator.FromPortableMessage(Payload(typeof(SocketHost).FullName, "text")));
         }
     }
 }
