@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Reflection;
 using System.IO;
@@ -625,11 +626,14 @@ namespace L2AutoTradeCommn
         /// <returns></returns>
         private static string GetDefaultCultureDatetime(string origDatetime)
         {
-            // Null or empty passes through unchanged; any other text that DateTime.Parse cannot
+            // Null or empty passes through unchanged. Text already in the stored form is read as
+            // day first, whatever the current culture; any other text that DateTime.Parse cannot
             // read throws FormatException from the constructor.
             if (string.IsNullOrEmpty(origDatetime))
                 return origDatetime;
-            DateTime dt = DateTime.Parse(origDatetime);
+            DateTime dt;
+            if (!DateTime.TryParseExact(origDatetime, DATETIME_FORMAT_EX, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
+                dt = DateTime.Parse(origDatetime);
             // The escaped pattern yields a plain date, for example 31/12/2024 17:00:00.
             return dt.ToString(DATETIME_FORMAT_EX);
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml.Serialization;
 using L2AutoTradeCommn;
 using Xunit;
@@ -57,6 +59,20 @@ namespace L2AutoTrade.Tests
             Assert.Equal("31/12/2024 17:00:00", NewOrder(null).ExpireTime);
             Assert.Null(new OrderValue("ACC", "SYM", "Buy", 10, 100, null, "LMT", 0, "DAY").ExpireTime);
             Assert.Throws<FormatException>(() => new OrderValue("ACC", "SYM", "Buy", 10, 100, "not a date", "LMT", 0, "DAY"));
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                foreach (var stored in new[] { "01/02/2024 17:00:00", "31/12/2024 17:00:00" })
+                {
+                    Assert.Equal(stored, new OrderValue("ACC", "SYM", "Buy", 10, 100, stored, "LMT", 0, "DAY").ExpireTime);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
