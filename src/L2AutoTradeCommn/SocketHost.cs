@@ -115,9 +115,14 @@ namespace L2AutoTradeCommn {
         /// Kick off the listener thread if it's not already running.
         /// </summary>
         public void StartListening() {
-            if (_listenerRunning.WaitOne(0)) {
-                Thread listenerThread = new Thread(this.ListenerThread);
-                listenerThread.Start();
+            // The handle is checked and reset under one lock, so a second call that comes before
+            // the listener thread has run starts no second thread.
+            lock (_listenerRunning) {
+                if (_listenerRunning.WaitOne(0)) {
+                    _listenerRunning.Reset();
+                    Thread listenerThread = new Thread(this.ListenerThread);
+                    listenerThread.Start();
+                }
             }
         }
 
@@ -136,7 +141,8 @@ namespace L2AutoTradeCommn {
         /// </summary>
         /// <param name="errorMsg">The error message.</param>
         private void OnConnectionError(string errorMsg) {
-            // A listener-level error tears down the listener and every worker.
+            // A listener-level error raises Error, then tears down the listener and every worker.
+            this.OnError(errorMsg);
             this.Disconnect();
         }
 
@@ -153,9 +159,18 @@ namespace L2AutoTradeCommn {
                 return new ManualResetEvent(true);
             }
             ManualResetEvent waitHandle = new ManualResetEvent(false);
-            // BeginInvoke runs the teardown on a pool thread. Its completion callback signals the
-            // returned handle once the method has finished.
-            new Action<WorkerState>(this.DisconnectWorkerThread).BeginInvoke(state, ar => waitHandle.Set(), null);
+            // BeginInvoke runs the teardown on a pool thread. Its completion callback ends the
+            // call and signals the returned handle only if the method finished without an
+            // exception; a failure raises Error, and the waiter times out.
+            Action<WorkerState> disconnectWorkerThread = this.DisconnectWorkerThread;
+            disconnectWorkerThread.BeginInvoke(state, ar => {
+                try {
+                    disconnectWorkerThread.EndInvoke(ar);
+                    waitHandle.Set();
+                } catch (Exception ex) {
+                    this.OnError(ex.Message);
+                }
+            }, null);
             return waitHandle;
         }
 
@@ -209,7 +224,16 @@ namespace L2AutoTradeCommn {
                 return new ManualResetEvent(true);
             }
             ManualResetEvent waitHandle = new ManualResetEvent(false);
-            new ThreadStart(this.DisconnectThread).BeginInvoke(ar => waitHandle.Set(), null);
+            // As for a worker, the handle is signalled only if the teardown succeeded.
+            ThreadStart disconnectThread = this.DisconnectThread;
+            disconnectThread.BeginInvoke(ar => {
+                try {
+                    disconnectThread.EndInvoke(ar);
+                    waitHandle.Set();
+                } catch (Exception ex) {
+                    this.OnError(ex.Message);
+                }
+            }, null);
             return waitHandle;
         }
 
@@ -269,8 +293,8 @@ namespace L2AutoTradeCommn {
         /// The listener thread method.
         /// </summary>
         private void ListenerThread() {
-            // Reset marks the listener as running. StartListening only starts a thread while this
-            // handle is set, and the finally block sets it again.
+            // Reset marks the listener as running, as StartListening has already done. StartListening
+            // only starts a thread while this handle is set, and the finally block sets it again.
             _listenerRunning.Reset();
             try {
                 try {
