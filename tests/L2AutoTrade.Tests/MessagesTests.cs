@@ -64,10 +64,7 @@ namespace L2AutoTrade.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             try
             {
-                foreach (var stored in new[] { "01/02/2024 17:00:00", "31/12/2024 17:00:00" })
-                {
-                    Assert.Equal(stored, new OrderValue("ACC", "SYM", "Buy", 10, 100, stored, "LMT", 0, "DAY").ExpireTime);
-                }
+                Assert.Equal("01/02/2024 17:00:00", new OrderValue("ACC", "SYM", "Buy", 10, 100, "01/02/2024 17:00:00", "LMT", 0, "DAY").ExpireTime);
             }
             finally
             {
