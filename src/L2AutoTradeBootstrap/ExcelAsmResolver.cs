@@ -78,12 +78,12 @@ namespace L2AutoTradeBootstrap
             {
                 if (regKey != null)
                 {
-                    string[] subkeyName = regKey.GetSubKeyNames();
-                    foreach (string version1 in subkeyName)
+                    string[] subkeyNames = regKey.GetSubKeyNames();
+                    foreach (string subkeyName in subkeyNames)
                     {
-                        if (versions.Contains(version1))
+                        if (versions.Contains(subkeyName))
                         {
-                            using (RegistryKey office = regKey.OpenSubKey(String.Format(@"{0}\Common\InstallRoot", version1)))
+                            using (RegistryKey office = regKey.OpenSubKey(String.Format(@"{0}\Common\InstallRoot", subkeyName)))
                             {
                                 if (office != null)
                                 {
@@ -96,7 +96,7 @@ namespace L2AutoTradeBootstrap
                                         excelExePath = Path.Combine(path, "excel.exe");
                                         if(File.Exists(excelExePath))
                                         {
-                                            switch(version1)
+                                            switch(subkeyName)
                                             {
                                                 case "11.0":
                                                     version = ExcelVer.v2003;
@@ -249,18 +249,18 @@ namespace L2AutoTradeBootstrap
                         default:
                             throw new NotSupportedException(string.Format("Excel version {0} not supported", ExcelVersion));                            
                     }
-                    // d is null when Excel has no OPEN value for this version; Path.Combine then
+                    // binPath is null when Excel has no OPEN value for this version; Path.Combine then
                     // throws ArgumentNullException, which reaches the runtime as a resolve
                     // failure.
-                    string d = GetL2DotNetBinPath(officeVer);                    
+                    string binPath = GetL2DotNetBinPath(officeVer);                    
                     Regex regex = new Regex(@"(?<name>[^,]+),?");
                     Match match = regex.Match(args.Name);
                     if (match.Success)
                     {
-                        string aN = match.Groups["name"].Value;
-                        string fN = Path.Combine(d, aN + ".dll");
+                        string simpleName = match.Groups["name"].Value;
+                        string asmPath = Path.Combine(binPath, simpleName + ".dll");
 
-                        return Assembly.LoadFrom(fN);
+                        return Assembly.LoadFrom(asmPath);
                     }
                     else 
                     {
@@ -271,15 +271,13 @@ namespace L2AutoTradeBootstrap
                 // Builds a name carrying the requested name, culture and token but the version
                 // chosen above, so the load binds to the Office build that matches the installed
                 // Excel.
-                AssemblyName an = new AssemblyName();
-                an.Name = reqAsmName.Name;
-                an.Version = new Version(asmVer);
-                an.CultureInfo = reqAsmName.CultureInfo;
-                an.SetPublicKeyToken(reqAsmName.GetPublicKeyToken());
+                AssemblyName versionedName = new AssemblyName();
+                versionedName.Name = reqAsmName.Name;
+                versionedName.Version = new Version(asmVer);
+                versionedName.CultureInfo = reqAsmName.CultureInfo;
+                versionedName.SetPublicKeyToken(reqAsmName.GetPublicKeyToken());
 
-                Assembly a = Assembly.Load(an);
-
-                return a;
+                return Assembly.Load(versionedName);
             }
             catch (Exception)
             {
