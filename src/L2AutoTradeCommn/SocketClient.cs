@@ -74,7 +74,7 @@ namespace L2AutoTradeCommn
             /// <summary>
             /// Receive buffer of 10000 bytes; SendMessage rejects payloads above the same size.
             /// </summary>
-            public byte[] dataBuffer = new byte[10000];
+            public byte[] dataBuffer = new byte[MAX_BUFFER_LEN];
         }
 
         #region "public functions"
@@ -138,7 +138,7 @@ namespace L2AutoTradeCommn
         {
             // _disconnecting == YES
 
-            if (!_sendMessageRunning.WaitOne(10000))
+            if (!_sendMessageRunning.WaitOne(TLOCK))
             {
                 // IMPOSSIBLE
                 throw new TimeoutException("Waiting for SendMessage end");
@@ -153,7 +153,7 @@ namespace L2AutoTradeCommn
 
             // Workers must have stopped before the socket is closed so none uses a closed socket.
             if (!WaitHandle.WaitAll(
-                        new[] { _mainClientThreadRunning, _connectedRunning, _dataReceivedRunning }, 10000))
+                        new[] { _mainClientThreadRunning, _connectedRunning, _dataReceivedRunning }, TLOCK))
             {
                 // IMPOSSIBLE
                 var sSync = new StringBuilder("Waiting for thread completion:\n");
@@ -214,7 +214,7 @@ namespace L2AutoTradeCommn
                 {
                     IAsyncResult futureConnect;
                     bool ok = DoSocketAction(
-                        s => s.BeginConnect(remoteHostName, 60000, ConnectedThread, null), 
+                        s => s.BeginConnect(remoteHostName, PORT, ConnectedThread, null), 
                         _clientSocket, out futureConnect);
 
                     OnConnStatusChanged(ConnectionStatus.BeginConnect, null);
@@ -371,7 +371,7 @@ namespace L2AutoTradeCommn
                     _sendMessageRunning.Reset();
 
                     // The limit is checked on the payload before the header is added.
-                    if (data.Length > 10000)
+                    if (data.Length > MAX_BUFFER_LEN)
                     {
                         throw new ArgumentException("Message too long");
                     }

@@ -190,7 +190,7 @@ namespace L2AutoTradeCommn {
                 };
                 // Each handler must leave within 10000 ms before the socket they use is shut down
                 // and closed.
-                if (!WaitHandle.WaitAll(threadWaitHandles, 10000)) {
+                if (!WaitHandle.WaitAll(threadWaitHandles, TLOCK)) {
                     throw new TimeoutException("Some threads did not complete in time: Data Received, Client Accept");
                 }
 
@@ -248,7 +248,7 @@ namespace L2AutoTradeCommn {
                 _waitListen.Set();
 
                 // The listener thread must have left its loop before _listener is closed.
-                if (!WaitHandle.WaitAll(new WaitHandle[] { _listenerRunning }, 10000)) {
+                if (!WaitHandle.WaitAll(new WaitHandle[] { _listenerRunning }, TLOCK)) {
                     throw new TimeoutException("A thread did not complete in time: Listener");
                 }
 
@@ -268,14 +268,14 @@ namespace L2AutoTradeCommn {
                     for (int i = 0; i < workers.Count; i ++) {
                         threadWaitHandles[i] = this.DisconnectWorker(workers[i]);
                     }
-                    if (!WaitHandle.WaitAll(threadWaitHandles, 10000)) {
+                    if (!WaitHandle.WaitAll(threadWaitHandles, TLOCK)) {
                         throw new TimeoutException("Some threads did not complete in time: Disconnect worker(s)");
                     }
                 }
 
                 // _clientAcceptRunning is shared by all accept callbacks. Waiting on it covers an
                 // accept that was still in progress while the workers were disconnected.
-                if (!WaitHandle.WaitAll(new WaitHandle[] { _clientAcceptRunning }, 10000)) {
+                if (!WaitHandle.WaitAll(new WaitHandle[] { _clientAcceptRunning }, TLOCK)) {
                     throw new TimeoutException("A thread did not complete in time: Client accept");
                 }
                 // This clears any state that an accept racing with the teardown added after the
@@ -413,7 +413,7 @@ namespace L2AutoTradeCommn {
             /// <summary>
             /// One buffer per worker is reused for every receive.
             /// </summary>
-            public readonly byte[] dataBuffer = new byte[10000];
+            public readonly byte[] dataBuffer = new byte[MAX_BUFFER_LEN];
 
             public readonly ManualResetEvent dataReceivedRunning = new ManualResetEvent(true);
 
@@ -511,7 +511,7 @@ namespace L2AutoTradeCommn {
                     // by DataReceivedThread after a successful read or by DisconnectWorkerThread.
                     while (Interlocked.CompareExchange(ref state.disconnecting, NO, NO) == NO) {
                         // The length 10000 matches the size of dataBuffer.
-                        AbstractSocket.SocketAction callAsynReceive = s => s.BeginReceive(state.dataBuffer, 0, 10000, SocketFlags.None, this.DataReceivedThread, state);
+                        AbstractSocket.SocketAction callAsynReceive = s => s.BeginReceive(state.dataBuffer, 0, MAX_BUFFER_LEN, SocketFlags.None, this.DataReceivedThread, state);
 
                         bool succeed = this.DoSocketAction(callAsynReceive, state.worker);
                         if (succeed) {
@@ -599,7 +599,7 @@ namespace L2AutoTradeCommn {
                 if (Interlocked.CompareExchange(ref _disconnecting, YES, YES) == YES) return;
 
                 // The 10000-byte limit applies to the payload before the header is added.
-                if (data.Length > 10000) {
+                if (data.Length > MAX_BUFFER_LEN) {
                     this.OnError("Sent message too long");
                     return;
                 }
@@ -640,7 +640,7 @@ namespace L2AutoTradeCommn {
 
             WaitHandle waitHandle = this.Disconnect();
             // A timeout throws only when disposing is true.
-            if (!waitHandle.WaitOne(10000) && disposing) {
+            if (!waitHandle.WaitOne(TLOCK) && disposing) {
                 throw new TimeoutException(Resource.ERRMSG_DisconnectTimeout);
             }
         }
