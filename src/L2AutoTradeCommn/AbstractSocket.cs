@@ -36,8 +36,7 @@ namespace L2AutoTradeCommn
         internal static string GetDataHash(Byte[] data)
         {
             byte[] hash = new MD5CryptoServiceProvider().ComputeHash(data);
-            string hashStr = Convert.ToBase64String(hash);
-            return hashStr;
+            return Convert.ToBase64String(hash);
         }
 
         private readonly Dictionary<string, string> _workbookWorkerMap = new Dictionary<string, string>();
@@ -111,19 +110,18 @@ namespace L2AutoTradeCommn
             }
         }
 
-        public void SendMessage(IPortableRepresentable value1)
+        public void SendMessage(IPortableRepresentable value)
         {
-            SendMessage(value1, null);
+            SendMessage(value, null);
         }
 
-        public void SendMessage(IPortableRepresentable value1, String recipientID)
+        public void SendMessage(IPortableRepresentable value, String recipientID)
         {
-            var buffer = DatacontractTranslator.GetPortableMessage(value1);
-            ThreadStart ts = () =>
+            var buffer = DatacontractTranslator.GetPortableMessage(value);
+            _sendMsgQueue.Enqueue(() =>
                 {
                     SendMessage(buffer, recipientID);
-                };
-            _sendMsgQueue.Enqueue(ts);
+                });
         }
 
         private class SendMessageQueue : CALRIRIX.GeneralFunctionLibrary.WorkerQueueWrapper<ThreadStart>

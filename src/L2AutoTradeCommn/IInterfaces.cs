@@ -63,10 +63,10 @@ namespace L2AutoTradeCommn
         void Connect();
         event EventHandler<ConnectionStatusEventArgs> ConnStatusChanged;
         void UpdateWorkbookWorkerMap( string workbook, string workerID );
-        void SendMessage( IPortableRepresentable value1 );
+        void SendMessage( IPortableRepresentable value );
         /// <summary>
         /// The overload without recipientID leaves the target to the implementation.
         /// </summary>
-        void SendMessage( IPortableRepresentable value1, string recipientID );
+        void SendMessage( IPortableRepresentable value, string recipientID );
     }
 }

@@ -104,8 +104,7 @@ namespace L2AutoTradeCommn {
             foreach (IPAddress ipAddress in ipHostEntry.AddressList) {
                 if (ipAddress.AddressFamily == AddressFamily.InterNetwork) {
                     IPEndPoint endPoint = new IPEndPoint(ipAddress, PORT);
-                    bool completed = this.DoSocketAction(s => s.Bind(endPoint), _listener);
-                    return completed;
+                    return this.DoSocketAction(s => s.Bind(endPoint), _listener);
                 }
             }
             return false;
@@ -324,8 +323,7 @@ namespace L2AutoTradeCommn {
                                         this.OnConnectionError(Resource.ERRMSG_SocketBeginAccept);
                                     } }; };
 
-                                ThreadStart clientAcceptThreadStart2 = clientAcceptThreadStart;
-                                clientAcceptThreadStart2.BeginInvoke(null, null);
+                                clientAcceptThreadStart.BeginInvoke(null, null);
                                 _waitListen.WaitOne();
                             }
                         } else {
