@@ -14,17 +14,14 @@ namespace L2AutoTradeCommn
 
         private static Semaphore GetSemaphore()
         {
-            var sem = new Semaphore(1, 1, SEMAPHORE_NAME);
-            return sem;
+            return new Semaphore(1, 1, SEMAPHORE_NAME);
         }
 
         private static bool AcquireSemaphore()
         {
             // A new handle is opened on each call and not released or disposed, so the count taken
             // stays taken while the handle lives.
-            var sem = GetSemaphore();
-            bool lockAcquired = sem.WaitOne(0);
-            return lockAcquired;
+            return GetSemaphore().WaitOne(0);
         }
 
         private static void StartRemoteLoggingSink()
@@ -49,8 +46,7 @@ namespace L2AutoTradeCommn
         {
             // True when the process command line mentions the solution file, that is, when loaded
             // inside the build or designer.
-            bool isBuilding = Environment.CommandLine.Contains("L2DotNet.sln");
-            return isBuilding;
+            return Environment.CommandLine.Contains("L2DotNet.sln");
         }
 
         private static string L2ConfigFile
@@ -58,9 +54,7 @@ namespace L2AutoTradeCommn
             get
             {
                 string currentDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string configFilename = Path.Combine(currentDir, "L2DotNetLauncher.exe.config");
-
-                return configFilename;
+                return Path.Combine(currentDir, "L2DotNetLauncher.exe.config");
             }
         }
 
@@ -99,8 +93,8 @@ namespace L2AutoTradeCommn
 
             // Logger name example: type Foo.Bar gives "RemotableLogger.Foo.Bar"; null gives
             // "RemotableLogger".
-            string type_str = "RemotableLogger" + (type != null ? "." + type.FullName : string.Empty);
-            _logger = log4net.LogManager.GetLogger(type_str);
+            string loggerName = "RemotableLogger" + (type != null ? "." + type.FullName : string.Empty);
+            _logger = log4net.LogManager.GetLogger(loggerName);
         }
 
         public void Critical(string format, params object[] args)
