@@ -46,10 +46,9 @@ namespace L2AutoTradeCommn
             var dict = ToDict(obj);
             using(var bufferStream = new MemoryStream())
             {
-                var b = new BinaryFormatter();
-                b.Serialize(bufferStream, dict);
-                byte[] buffer = bufferStream.ToArray();
-                return buffer;
+                var formatter = new BinaryFormatter();
+                formatter.Serialize(bufferStream, dict);
+                return bufferStream.ToArray();
             }
         }
 
@@ -57,11 +56,10 @@ namespace L2AutoTradeCommn
         {
             using (var bufferStream = new MemoryStream(buffer))
             {
-                var b = new BinaryFormatter();
-                b.Binder = new LocalTypesBinder();
-                var dict = (Dictionary<String, Object>)b.Deserialize(bufferStream);
-                var obj = FromDict(dict);
-                return (IPortableRepresentable)obj;
+                var formatter = new BinaryFormatter();
+                formatter.Binder = new LocalTypesBinder();
+                var dict = (Dictionary<String, Object>)formatter.Deserialize(bufferStream);
+                return (IPortableRepresentable)FromDict(dict);
             }
         }
 
