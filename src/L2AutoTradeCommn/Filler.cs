@@ -68,16 +68,16 @@ namespace L2AutoTradeCommn
             //If we have the first 4 bytes, check if we have the rest of the piece.
             while (true)
             {
-                byte[] piece1;
+                byte[] merged;
                 if (m_targetDataLen < 0)
                 {
                     if (m_currentLen >= HEADER_OFS)
                     {
                         // Merges the buffered pieces into one array so the 4 header bytes can be
                         // read even when they came in different pieces.
-                        piece1 = ConcatArrays(m_pieces);
+                        merged = ConcatArrays(m_pieces);
                         m_pieces = new List<byte[]>();
-                        m_pieces.Add(piece1);
+                        m_pieces.Add(merged);
                         byte[] lenbyte = new byte[HEADER_OFS];
                         Array.Copy(m_pieces[0], lenbyte, HEADER_OFS);
                         int targetDataLen = BitConverter.ToInt32(lenbyte, 0);
