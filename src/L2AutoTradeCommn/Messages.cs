@@ -504,7 +504,7 @@ namespace L2AutoTradeCommn
             sb.AppendFormat(",{0}", OrderQty.ToString());
             sb.AppendFormat(",{0}", OrdType);
             sb.AppendFormat(",{0}", TimeInForce);
-            sb.AppendFormat(",{0}", (!string.IsNullOrEmpty(ExpireTime) ? ExpireTime.ToString() : string.Empty));
+            sb.AppendFormat(",{0}", (!string.IsNullOrEmpty(ExpireTime) ? ExpireTime : string.Empty));
             sb.AppendFormat(",{0}", (StopPx > 0 ? StopPx.ToString() : string.Empty));
             sb.Append(")");
             return sb.ToString();
