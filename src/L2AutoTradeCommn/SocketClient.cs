@@ -156,11 +156,11 @@ namespace L2AutoTradeCommn
                         new[] { _mainClientThreadRunning, _connectedRunning, _dataReceivedRunning }, TLOCK))
             {
                 // IMPOSSIBLE
-                var sSync = new StringBuilder("Waiting for thread completion:\n");
-                sSync.AppendFormat("mainClientThreadRunning: {0}\n", !_mainClientThreadRunning.WaitOne(0));
-                sSync.AppendFormat("connectedRunning: {0}\n", !_connectedRunning.WaitOne(0));
-                sSync.AppendFormat("dataReceivedRunning: {0}\n", !_dataReceivedRunning.WaitOne(0));
-                throw new TimeoutException("Waiting for MainClientThread:\n" + sSync);
+                var threadStates = new StringBuilder("Waiting for thread completion:\n");
+                threadStates.AppendFormat("mainClientThreadRunning: {0}\n", !_mainClientThreadRunning.WaitOne(0));
+                threadStates.AppendFormat("connectedRunning: {0}\n", !_connectedRunning.WaitOne(0));
+                threadStates.AppendFormat("dataReceivedRunning: {0}\n", !_dataReceivedRunning.WaitOne(0));
+                throw new TimeoutException("Waiting for MainClientThread:\n" + threadStates);
             }
 
             DoSocketAction(s =>
